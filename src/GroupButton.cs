@@ -43,6 +43,8 @@ namespace Monitor
 
             ChildItems.Add(item);
             item.ParentGroup = this;
+            if (addedToForm)
+                ParentForm.Controls.Add(item.Control);
         }
 
         /// <summary>

@@ -1,0 +1,20 @@
+CREATE TABLE Inverter (
+    SN TEXT(50),
+    Status TEXT(50),
+    ErrorName TEXT(255),
+    GridVoltage DOUBLE,
+    GridCurrent DOUBLE,
+    PowerOutput DOUBLE,
+    PV1Voltage DOUBLE,
+    PV1Current DOUBLE,
+    PV1Power DOUBLE,
+    PV2Voltage DOUBLE,
+    PV2Current DOUBLE,
+    PV2Power DOUBLE,
+    TodayPower DOUBLE,
+    AllPower DOUBLE,
+    Frequency DOUBLE,
+    Temperature DOUBLE,
+    SystemTime DATETIME,
+    ReceiveTime DATETIME
+);
