@@ -91,7 +91,7 @@ namespace Monitor
                         // row 2.
                         xlApp.Cells[1, i + 1] = dt.Columns[i].ColumnName;
                     }
-                    for (int i = 0; i < rowCount - 1; i++)
+                    for (int i = 0; i < rowCount; i++)
                     {
                         for (int j = 0; j < columnCount; j++)
                         {
@@ -123,7 +123,7 @@ namespace Monitor
                         sb.Append(dt.Columns[k].ColumnName).Append(",");
                     }
                     sb.AppendLine();
-                    for (int i = 0; i < dt.Rows.Count - 1; i++)
+                    for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         for (int k = 0; k < dt.Columns.Count; k++)
                         {
