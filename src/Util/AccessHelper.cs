@@ -30,11 +30,12 @@ namespace Monitor.Util
         }
 
         /// <summary>
-        /// Executes a statement; returns the count of rows it changed
+        /// Executes a statement whose ? marks take the given values in order; returns the count of
+        /// rows it changed
         /// </summary>
-        public static int ExecuteSql(string sql)
+        public static int ExecuteSql(string sql, params object[] parameters)
         {
-            using (DbCommand command = Command(sql, new object[0]))
+            using (DbCommand command = Command(sql, parameters))
             using (command.Connection)
                 return command.ExecuteNonQuery();
         }
