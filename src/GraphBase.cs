@@ -19,7 +19,6 @@ namespace Monitor
     {
         public ZedGraphControl ZedGraphControl;
         public GraphPane GraphPane;
-        public GraphType Type;
 
         protected GraphBase(string name, string title, GraphType type)
         {
@@ -28,7 +27,6 @@ namespace Monitor
             ZedGraphControl.Dock = DockStyle.Fill;
             GraphPane = ZedGraphControl.GraphPane;
             GraphPane.Title.Text = title;
-            Type = type;
         }
 
         /// <summary>

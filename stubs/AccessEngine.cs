@@ -96,7 +96,7 @@ namespace AccessEngine
                     {
                         object value = Value(values[i].Trim(), parameters, ref next);
                         DataColumn column = table.Columns[columns[i].Trim()];
-                        row[column] = value == DBNull.Value ? value : Convert.ChangeType(value, column.DataType, CultureInfo.CurrentCulture);
+                        row[column] = Convert.ChangeType(value, column.DataType, CultureInfo.CurrentCulture);
                     }
                     table.Rows.Add(row);
                     changed.ExtendedProperties["RowsAffected"] = 1;
@@ -142,18 +142,14 @@ namespace AccessEngine
         }
 
         /// <summary>
-        /// A value of an INSERT: a '' quoted string, a #date#, NULL, ? (the next parameter) or a number
+        /// A value of an INSERT: a '' quoted string, ? (the next parameter) or a number
         /// </summary>
         static object Value(string text, IList<object> parameters, ref int next)
         {
             if (text == "?")
-                return parameters[next++] ?? DBNull.Value;
+                return parameters[next++];
             if (text.StartsWith("'"))
                 return text.Substring(1, text.Length - 2).Replace("''", "'");
-            if (text.StartsWith("#"))
-                return DateTime.Parse(text.Trim('#', ' '), CultureInfo.InvariantCulture);
-            if (text.Equals("NULL", StringComparison.OrdinalIgnoreCase))
-                return DBNull.Value;
             return text;
         }
 
@@ -162,8 +158,6 @@ namespace AccessEngine
         /// </summary>
         static string Literal(object value)
         {
-            if (value == null || value == DBNull.Value)
-                return "NULL";
             if (value is DateTime)
                 return "#" + ((DateTime)value).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "#";
             if (value is string)

@@ -36,7 +36,8 @@ namespace Inverter
                         continue;
                     }
                     string file;
-                    if (request.Length != 6 || !files.TryGetValue(request[0], out file))
+                    if (request.Length != 6 || request[1] != ModbusSerialMaster.ReadHoldingRegistersFunction
+                        || !files.TryGetValue(request[0], out file))
                         continue;
                     port.Write(ModbusSerialMaster.Frame(Answer(request, file)));
                 }
@@ -44,13 +45,11 @@ namespace Inverter
         }
 
         /// <summary>
-        /// Answer to a request: the registers asked for, or an exception answer (code 1: function
-        /// not supported, code 2: registers not held)
+        /// Answer to a request: the registers asked for, or an exception answer (code 2: registers
+        /// not held)
         /// </summary>
         static byte[] Answer(byte[] request, string file)
         {
-            if (request[1] != ModbusSerialMaster.ReadHoldingRegistersFunction)
-                return new byte[] { request[0], (byte)(request[1] | 0x80), 1 };
             ushort[] registers = File.ReadAllLines(file).Select(l => l.Split('#')[0].Trim())
                 .Where(l => l.Length > 0).Select(ushort.Parse).ToArray();
             int start = request[2] << 8 | request[3];
