@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Monitor.Tests
@@ -31,7 +32,8 @@ namespace Monitor.Tests
             processes[1] = Start("sh", "-c 'exec sleep infinity < " + port + "'", false);
             string inverter = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Inverter.exe");
             processes[2] = Start("mono", inverter + " " + inverterEnd + " 1=" + Registers + " 2=" + Registers, true);
-            Desktop.WaitFor(() => false, 1500);
+            // Time for the stand-in to start under Mono and open its end
+            Thread.Sleep(1500);
         }
 
         static Process Start(string program, string arguments, bool preload)
