@@ -10,6 +10,7 @@ dotnet build src/Monitor.csproj -nologo -v q
 dotnet build stubs/Inverter/Inverter.csproj -nologo -v q
 port=$(sed -n 's/.*key="SerialPort" value="\([^"]*\)".*/\1/p' src/App.config)
 trap 'kill $(jobs -p) 2> /dev/null' EXIT
+rm -f "$port" "$port-inverter"
 socat pty,link="$port-inverter",raw,echo=0 pty,link="$port",raw,echo=0 &
 while [ ! -e "$port" ] || [ ! -e "$port-inverter" ]; do sleep 0.2; done
 # Holds the program's end open, so that the line outlasts the program closing its port at each poll

@@ -25,6 +25,9 @@ namespace Monitor.Tests
             File.WriteAllLines(Registers, registers.Select(r => r.ToString()));
             string port = ConfigurationManager.AppSettings["SerialPort"];
             string inverterEnd = port + "-inverter";
+            // Links a killed socat left behind could point at a reused terminal, and pass for the new ones
+            File.Delete(port);
+            File.Delete(inverterEnd);
             processes = new Process[3];
             processes[0] = Start("socat", "pty,link=" + inverterEnd + ",raw,echo=0 pty,link=" + port + ",raw,echo=0", false);
             Desktop.WaitFor(() => File.Exists(port) && File.Exists(inverterEnd), 5000);
