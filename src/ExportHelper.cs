@@ -108,9 +108,6 @@ namespace Monitor
 
                     // The file at the chosen path is written by SaveCopyAs.
                     xlApp.ActiveWorkbook.SaveCopyAs(saveFileDialog.FileName);
-
-                    xlApp.Workbooks.Close();
-                    xlApp.Quit();
                 }
                 else
                 { 
@@ -127,7 +124,7 @@ namespace Monitor
                     {
                         for (int k = 0; k < dt.Columns.Count; k++)
                         {
-                            sb.Append(MakeValueCsvFriendly(dt.Rows[i][k].ToString())).Append(",");
+                            sb.Append(MakeValueCsvFriendly(dt.Rows[i][k])).Append(",");
                         }
                         sb.AppendLine();
                     }
@@ -143,8 +140,9 @@ namespace Monitor
             }
             finally
             {
-                // COM references are released in reverse order of creation. GC.Collect then
-                // finalizes any remaining wrappers so the Excel process can exit.
+                // Excel is closed on success, failure and cancel alike. COM references are released
+                // in reverse order of creation. GC.Collect then finalizes any remaining wrappers so
+                // the Excel process can exit.
                 if (xlSheet != null)
                     Marshal.ReleaseComObject(xlSheet);
 
@@ -153,6 +151,8 @@ namespace Monitor
 
                 if (xlApp != null)
                 {
+                    xlApp.Workbooks.Close();
+                    xlApp.Quit();
                     Marshal.ReleaseComObject(xlApp);
                 }
                 //Clold dispose resources

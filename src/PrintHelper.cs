@@ -58,9 +58,11 @@ namespace Monitor
         {
             // The grid is captured at its on-screen size and drawn at the page origin, ignoring
             // the margins.
-            Bitmap bmp = new Bitmap(dataGridView.Width, dataGridView.Height);
-            dataGridView.DrawToBitmap(bmp, new Rectangle(0, 0, dataGridView.Width, dataGridView.Height));
-            e.Graphics.DrawImage(bmp, 0, 0);
+            using (Bitmap bmp = new Bitmap(dataGridView.Width, dataGridView.Height))
+            {
+                dataGridView.DrawToBitmap(bmp, new Rectangle(0, 0, dataGridView.Width, dataGridView.Height));
+                e.Graphics.DrawImage(bmp, 0, 0);
+            }
             // This message comes from inside the PrintPage callback, so it appears once per
             // rendered page.
             MessageBox.Show("Print Successfully!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
