@@ -154,6 +154,8 @@ namespace Monitor
                         // loop never stops on its own.
                         retries++;
                     }                    
+                    // let the subscribers know that the poll failed
+                    mDataQueryFailed?.Invoke();
                     Thread.Sleep(Constant.Monitoring_Interval * retries);
                 }            
             }

@@ -51,13 +51,16 @@ namespace Monitor.Tests
         }
 
         [Fact]
-        public void Read_WithNothingAnswering_StoresNoRowAndKeepsPolling()
+        public void Read_WithNothingAnswering_ReportsTheFailureStoresNoRowAndKeepsPolling()
         {
             DateTime since = DateTime.Now.AddSeconds(-1);
             InverterDataReader reader = new InverterDataReader("R-SILENT", 9);
             reader.OnDataQueried += sn => { };
+            ManualResetEvent failed = new ManualResetEvent(false);
+            reader.OnDataQueryFailed += () => failed.Set();
             Thread thread = Start(reader);
             Thread.Sleep(2 * SerialPortHelper.Timeout);
+            Assert.True(failed.WaitOne(0));
             Assert.True(thread.IsAlive);
             reader.IsRunning = false;
             Assert.Equal(0, Rows("R-SILENT", since).Rows.Count);
