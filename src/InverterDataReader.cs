@@ -189,8 +189,9 @@ namespace Monitor
             double pv2Current = response[13] / 100d;
             double pv2Power = pv2Voltage * pv2Current / 1000d;
 
-            double todayPower = (response[20] + response[21]) / 100d;
-            double allPower = (response[18] + response[19]) / 100d;
+            // Each energy spans two registers, high word first
+            double todayPower = (response[20] * 65536 + response[21]) / 100d;
+            double allPower = (response[18] * 65536 + response[19]) / 100d;
 
             double frequency = response[9] / 100d;
 

@@ -43,11 +43,11 @@ namespace Monitor.Tests
 
             Assert.Equal("R-POLL", reportedSN);
             DataRow row = Rows("R-POLL", since).Rows[0];
-            Assert.Equal(new object[] { "Normal", "Relay Fault;DC INJ Fault;", 230.0, 1.5, 0.35, 12.5, -2.0, new DateTime(2026, 12, 13, 10, 30, 0) },
-                new[] { row["Status"], row["ErrorName"], row["GridVoltage"], row["GridCurrent"], row["PowerOutput"], row["TodayPower"], row["Temperature"], row["ReceiveTime"] });
+            Assert.Equal(new object[] { "Normal", "Relay Fault;DC INJ Fault;", 230.0, 1.5, 0.35, 665.36, 1310.72, -2.0, new DateTime(2026, 12, 13, 10, 30, 0) },
+                new[] { row["Status"], row["ErrorName"], row["GridVoltage"], row["GridCurrent"], row["PowerOutput"], row["TodayPower"], row["AllPower"], row["Temperature"], row["ReceiveTime"] });
             // The month query finds the reading on today's row
             DataTable month = GraphAndQueryTests.Query("R-POLL", Constant.QUERY_TYPE_MONTH, DateTime.Today.Year, DateTime.Today.Month).queriedDataTable;
-            Assert.Equal("12.5", month.Rows[DateTime.Today.Day - 1][1]);
+            Assert.Equal("665.36", month.Rows[DateTime.Today.Day - 1][1]);
         }
 
         [Fact]

@@ -19,9 +19,10 @@ namespace Monitor.Tests
 
         public Line()
         {
-            // Temperature 130, error bits 15 (high word) and 13 (low word), the device time 2026-12-13 10:30:00
+            // Temperature 130, error bits 15 (high word) and 13 (low word), energy in all 2 * 65536 and
+            // today 65536 + 1000 (0.01 kWh, high word first), the device time 2026-12-13 10:30:00
             ushort[] registers = { 0, 0, 0, 0, 0, 0, 150, 2300, 0, 5000, 130, 120, 3000, 110, 2900,
-                0x8000, 0x2000, 0x100, 12000, 0, 1000, 250, 0, 0, 26 * 256 + 12, 13 * 256 + 10, 30 * 256 };
+                0x8000, 0x2000, 0x100, 2, 0, 1, 1000, 0, 0, 26 * 256 + 12, 13 * 256 + 10, 30 * 256 };
             File.WriteAllLines(Registers, registers.Select(r => r.ToString()));
             string port = ConfigurationManager.AppSettings["SerialPort"];
             string inverterEnd = port + "-inverter";
