@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using PCComm;
 using System.Threading;
 using Modbus.Device;
@@ -150,8 +151,8 @@ namespace Monitor
             DateTime startDT = Convert.ToDateTime(dt.Year + "/" + dt.Month + "/1");
             DateTime endDT = startDT.AddMonths(1);
             // One probe for any row in the month (the end bound is exclusive, # is the Access date
-            // delimiter) lets an empty month skip the per-day queries.
-            string sqlStrA = string.Format("{0}' AND SystemTime>=#{1} # and SystemTime<#{2} #", cond, startDT, endDT);
+            // delimiter, read month first in any culture) lets an empty month skip the per-day queries.
+            string sqlStrA = string.Format(CultureInfo.InvariantCulture, "{0}' AND SystemTime>=#{1} # and SystemTime<#{2} #", cond, startDT, endDT);
             object result = AccessHelper.GetSingle(sqlStrA);
             // if no data recorded for that month, set them to 0.00
             if (result == null)
@@ -172,7 +173,7 @@ namespace Monitor
                 DateTime tmpDT = Convert.ToDateTime(dt.Year + "/" + dt.Month + "/" + i);
                 // The day's largest TodayPower reading, picked by TOP 1 with descending order, is
                 // taken as that day's value.
-                string sqlStr = cond + "' and SystemTime>=#" + tmpDT + " # and SystemTime<#" + tmpDT.AddDays(1) + " # Order By TodayPower desc";
+                string sqlStr = cond + "' and SystemTime>=#" + tmpDT.ToString(CultureInfo.InvariantCulture) + " # and SystemTime<#" + tmpDT.AddDays(1).ToString(CultureInfo.InvariantCulture) + " # Order By TodayPower desc";
                 result = AccessHelper.GetSingle(sqlStr);
                 // Days with no rows or a non-positive value are stored as "0.00". Values stay
                 // strings in both the table and data.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using PCComm;
 using System.Threading;
@@ -218,12 +219,14 @@ namespace Monitor
             string statusInfo = ParseStatusInfo(response[17]);
             string errorInfo = ParseErrorInfo(response[15], response[16]);
 
+            // Numbers are written as SQL reads them, with a decimal point in any culture
+            CultureInfo invariant = CultureInfo.InvariantCulture;
             // Only the serial number is escaped. Status and error texts come from the fixed
             // strings below, which contain no quotes.
             string sqlStr = "Insert into Inverter (SN, Status, ErrorName, GridVoltage, GridCurrent, PowerOutput, PV1Voltage, PV1Current, PV1Power, PV2Voltage, PV2Current, PV2Power, TodayPower, AllPower, Frequency, Temperature, SystemTime, ReceiveTime) values ('"
                 + (sn ?? string.Empty).Replace("'", "''") + "', '" + statusInfo + "', '" + errorInfo + "',"
-                + gridVoltage + "," + gridCurrent + "," + powerValue.ToString("f2") + "," + pv1Voltage + "," + pv1Current + "," + pv1Power.ToString("f2") + "," + pv2Voltage + "," + pv2Current + "," + pv2Power.ToString("f2")
-                + "," + todayPower.ToString("f2") + "," + allPower.ToString("f2") + "," + frequency + "," + temperature
+                + gridVoltage.ToString(invariant) + "," + gridCurrent.ToString(invariant) + "," + powerValue.ToString("f2", invariant) + "," + pv1Voltage.ToString(invariant) + "," + pv1Current.ToString(invariant) + "," + pv1Power.ToString("f2", invariant) + "," + pv2Voltage.ToString(invariant) + "," + pv2Current.ToString(invariant) + "," + pv2Power.ToString("f2", invariant)
+                + "," + todayPower.ToString("f2", invariant) + "," + allPower.ToString("f2", invariant) + "," + frequency.ToString(invariant) + "," + temperature.ToString(invariant)
                 + ",'" + sysTime + "', '" + recTime + "')";
             AccessHelper.ExecuteSql(sqlStr);
         }

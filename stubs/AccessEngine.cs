@@ -142,7 +142,8 @@ namespace AccessEngine
         }
 
         /// <summary>
-        /// A value of an INSERT: a '' quoted string, ? (the next parameter) or a number
+        /// A value of an INSERT: a '' quoted string (a date in it read in the PC's culture, as Access
+        /// does), ? (the next parameter) or a number, with a decimal point in any culture
         /// </summary>
         static object Value(string text, IList<object> parameters, ref int next)
         {
@@ -150,7 +151,7 @@ namespace AccessEngine
                 return parameters[next++];
             if (text.StartsWith("'"))
                 return text.Substring(1, text.Length - 2).Replace("''", "'");
-            return text;
+            return double.Parse(text, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Monitor.Util;
 using Xunit;
 
@@ -52,15 +54,27 @@ namespace Monitor.Tests
             Assert.Equal(0.5, curve.GraphPane.CurveList[0].Points[1].Y);
         }
 
-        [Fact]
-        public void Month_GivesEachDaysLargestReadingAndZeroForADayWithout()
+        [Theory]
+        [InlineData("")]
+        [InlineData("en-GB")]
+        public void Month_GivesEachDaysLargestReadingAndZeroForADayWithout(string culture)
         {
-            InverterDataQuery query = Query(SN, Constant.QUERY_TYPE_MONTH, 2025, 3);
-            Assert.Equal(Enumerable.Range(1, 31).Select(d => d.ToString()), Column(query.queriedDataTable, 0));
-            string[] power = Column(query.queriedDataTable, 1);
-            Assert.Equal(new[] { "0.00", "7.5", "1.25", "0.00", "2.25" }, new[] { power[2], power[3], power[4], power[5], power[9] });
-            Assert.Equal("0.00", power[30]);
-            Assert.Equal(power, query.dataList.Cast<string>());
+            // The invariant culture, and one that writes dates day first
+            CultureInfo original = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                InverterDataQuery query = Query(SN, Constant.QUERY_TYPE_MONTH, 2025, 3);
+                Assert.Equal(Enumerable.Range(1, 31).Select(d => d.ToString()), Column(query.queriedDataTable, 0));
+                string[] power = Column(query.queriedDataTable, 1);
+                Assert.Equal(new[] { "0.00", "7.5", "1.25", "0.00", "2.25" }, new[] { power[2], power[3], power[4], power[5], power[9] });
+                Assert.Equal("0.00", power[30]);
+                Assert.Equal(power, query.dataList.Cast<string>());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = original;
+            }
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
@@ -18,7 +19,12 @@ namespace Monitor.Tests
 
         static Thread Start(InverterDataReader reader)
         {
-            Thread thread = new Thread(() => reader.Read());
+            Thread thread = new Thread(() =>
+            {
+                // On a PC whose culture writes a decimal comma and dotted dates
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                reader.Read();
+            });
             thread.IsBackground = true;
             thread.Start();
             return thread;
