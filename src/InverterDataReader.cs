@@ -125,16 +125,13 @@ namespace Monitor
                     {
                         serialPort.Open();
                         IModbusSerialMaster master = ModbusSerialMaster.CreateAscii(serialPort);
-                        byte slaveId = CurrentSlaveId;
-                        ushort startAddress = 41;
-                        ushort numRegisters = 8;
-                        startAddress = 0;
-                        numRegisters = 27;
+                        ushort startAddress = 0;
+                        ushort numRegisters = 27;
                         // Reads 27 holding registers from address 0, and SerializeResponse rejects
                         // any other count. A handler must be attached to OnDataQueried before Read
                         // runs, since it is raised without a null check. With no handler the call
                         // throws and the poll counts as failed.
-                        ushort[] holding_register_response = master.ReadHoldingRegisters(slaveId, startAddress, numRegisters);
+                        ushort[] holding_register_response = master.ReadHoldingRegisters(CurrentSlaveId, startAddress, numRegisters);
                         // serialize response 
                         SerializeResponse(holding_register_response, CurrentSN);
                         //raise event to let UI refresh
