@@ -132,7 +132,7 @@ namespace Monitor
                     File.WriteAllText(fileName, sb.ToString());
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show("Export failed!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 // Any failure returns an empty string, the same as a cancel.

@@ -142,7 +142,7 @@ namespace Monitor
                         Thread.Sleep(Constant.Monitoring_Interval);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // may be closed already
                     if (retries < Constant.Monitoring_Retries) 
@@ -208,7 +208,7 @@ namespace Monitor
                 // so a bad device clock does not drop the reading.
                 dt = Convert.ToDateTime(recTime);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 recTime = sysTime;
             }
