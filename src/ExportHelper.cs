@@ -78,7 +78,7 @@ namespace Monitor
                     // Excel interop calls can fail when the thread culture differs from Excel's
                     // language, so the thread runs in en-US from here on.
                     Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-                    xlBook = xlApp.Workbooks.Add(Missing.Value) as Microsoft.Office.Interop.Excel.Workbook;
+                    xlBook = xlApp.Workbooks.Add(Missing.Value);
                     xlSheet = xlBook.Worksheets[1] as Microsoft.Office.Interop.Excel.Worksheet;
                     xlSheet.Name = "Sheet1";
 
